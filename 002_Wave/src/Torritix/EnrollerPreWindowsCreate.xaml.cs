@@ -14,6 +14,7 @@ using System.Media;
 using Wave.Library;
 using Wave.Library.GUI;
 using Torritix.Library;
+using Wave.UI;
 
 namespace Torritix
 {
@@ -61,7 +62,7 @@ namespace Torritix
                 // layout. The page therefore hides Next and offers only Finish.
                 if (!LoadEnglishLayout())
                 {
-                    MessageBoxEx.Show(LocalizationHelper.GetLocalizedStringResource("password_modifier_eng_keyboard_load_error"), true);
+                    MessageBoxEx.Show(WaveLocalizationHelper.GetLocalizedStringResource("password_modifier_eng_keyboard_load_error"), true);
                     this.NextVisibility = Visibility.Collapsed;
                     this.FinishVisibility = Visibility.Visible;
                     this.FinishIsEnabled = true;
@@ -79,13 +80,13 @@ namespace Torritix
 
             if (this.bIsFPEnrollment)
             {
-                Title.Text = LocalizationHelper.GetLocalizedStringResource("finger_print_enroller_title");
-                Info_icon.ToolTip = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_create_sys_password_tt");
+                Title.Text = WaveLocalizationHelper.GetLocalizedStringResource("finger_print_enroller_title");
+                Info_icon.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_create_sys_password_tt");
             }
             else
             {
-                Title.Text = LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_title");
-                Info_icon.ToolTip = LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_create_sys_password_tt");
+                Title.Text = WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_title");
+                Info_icon.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_create_sys_password_tt");
             }
 
             bool bIsAdminPasswordSet = Preboot.Instance.IsAdminPasswordSet();
@@ -122,13 +123,13 @@ namespace Torritix
         private void ResetPasswordEntries()
         {
             EnterAdminPassword.Clear();
-            EnterAdminPassword.ToolTip = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_enter_admin_password");
+            EnterAdminPassword.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_enter_admin_password");
 
             EnterSysPassword.Clear();
-            EnterSysPassword.ToolTip = LocalizationHelper.GetLocalizedStringResource("owner_password_create");
+            EnterSysPassword.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("owner_password_create");
 
             EnterSysPassword2.Clear();
-            EnterSysPassword2.ToolTip = LocalizationHelper.GetLocalizedStringResource("owner_password_renter");
+            EnterSysPassword2.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("owner_password_renter");
         }
         #endregion
 
@@ -149,7 +150,7 @@ namespace Torritix
             {
                 this.ThrowError(this, new ErrorEventArgs
                 {
-                    Message = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout"),
+                    Message = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout"),
                     NextOperation = ErrorEventArgs.OPERATION.OP_CANCEL
                 });
             }
@@ -286,7 +287,7 @@ namespace Torritix
             this.PreviousVisibility = Visibility.Visible;
             this.NextVisibility = Visibility.Visible;
 
-            this.CancelContent = LocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
+            this.CancelContent = WaveLocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
             this.PreviousIsEnabled = true;
 
             // IsChecked is a nullable bool; comparing with true treats null as unchecked.
@@ -309,13 +310,13 @@ namespace Torritix
         private void SetStateForInitCreateSysPWD()
         {
             NextIsEnabled = false;
-            NextContent = LocalizationHelper.GetLocalizedStringResource("global_button_save");
+            NextContent = WaveLocalizationHelper.GetLocalizedStringResource("global_button_save");
         }
 
         private void SetStateForReadyCreateSysPWD()
         {
             NextIsEnabled = true;
-            NextContent = LocalizationHelper.GetLocalizedStringResource("global_button_save");
+            NextContent = WaveLocalizationHelper.GetLocalizedStringResource("global_button_save");
         }
 
         private void SetPasswordFieldState(bool bEnabled)
@@ -328,7 +329,7 @@ namespace Torritix
         private void SetStateOfSkipCreatingSysPWD()
         {
             NextIsEnabled = true;
-            NextContent = LocalizationHelper.GetLocalizedStringResource("skip_button");
+            NextContent = WaveLocalizationHelper.GetLocalizedStringResource("skip_button");
             // Disabling all three boxes keeps their contents from being edited while skip is
             // selected.
             SetPasswordFieldState(false);
@@ -363,7 +364,7 @@ namespace Torritix
                 && !Preboot.Instance.IsSystemPasswordSet())
             {
                 WLogger.AMLogInfo("This is a local admin and system password is not set");
-                if (CFramework.EnrollMode.ENROLL_MODE_OS == CFramework.Instance.eEnrollmentMode)
+                if (EEnrollmentMode.E_OS_MODE == CFramework.Instance.eEnrollmentMode)
                 {
                     // In OS mode 
                     // For local user, do not set bCompletePBAEnrollment to true and no sys pwd create page
@@ -395,7 +396,7 @@ namespace Torritix
             bool bEnd = true;
             // Save and skip are told apart by the button text. NextContent must only ever be set
             // from these same resource strings, or this branch changes.
-            if (NextContent == LocalizationHelper.GetLocalizedStringResource("global_button_save"))
+            if (NextContent == WaveLocalizationHelper.GetLocalizedStringResource("global_button_save"))
             {
                 bEnd = DoCreateSysPassword();
             }
@@ -586,7 +587,7 @@ namespace Torritix
                         int lParamInt = (int)(long)lParam;
                         int scanCode = lParamInt & 0xFF0000;
                         scanCode = scanCode >> 16;
-                        bool isExtendedKey = (((lParamInt >> 24) == 1) ? true : false);
+                        bool isExtendedKey = (((lParamInt >> 24) & 1) == 1);
                         if (!Wave.Library.Passwords.Instance.ValidScanCode(scanCode, isExtendedKey))
                         {
                             // Only key-down beeps, so one rejected press gives one beep and not

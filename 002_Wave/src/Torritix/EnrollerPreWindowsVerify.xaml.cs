@@ -13,6 +13,7 @@ using System.Windows.Threading;
 
 using Torritix.Library;
 using Wave.Library;
+using Wave.UI;
 
 namespace Torritix
 {
@@ -35,7 +36,7 @@ namespace Torritix
 
 
         AuthenticationRetry SysPwdAuthRetry = new AuthenticationRetry();
-        WaitModalPopupManager PreWinVerifyWaitPopupManager = new WaitModalPopupManager(LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_identity_wait"));
+        WaitModalPopupManager PreWinVerifyWaitPopupManager = new WaitModalPopupManager(WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_identity_wait"));
         
         bool bVerified = false;
         
@@ -111,7 +112,7 @@ namespace Torritix
                 // and only Finish is offered.
                 if (false == LoadEnglishLayout())
                 {
-                    Wave.Library.GUI.MessageBoxEx.Show(LocalizationHelper.GetLocalizedStringResource("password_modifier_eng_keyboard_load_error"), true);
+                    Wave.Library.GUI.MessageBoxEx.Show(WaveLocalizationHelper.GetLocalizedStringResource("password_modifier_eng_keyboard_load_error"), true);
                     this.NextVisibility = System.Windows.Visibility.Collapsed;
                     this.FinishVisibility = System.Windows.Visibility.Visible;
                     this.FinishIsEnabled = true;
@@ -196,7 +197,7 @@ namespace Torritix
             {
                 ThrowError(this, new Torritix.Library.ErrorEventArgs()
                 {
-                    Message = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout"),
+                    Message = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout"),
                     NextOperation = Library.ErrorEventArgs.OPERATION.BACK_TO_FIRST_STEP
                 });
             }
@@ -447,8 +448,8 @@ namespace Torritix
             PreviousVisibility = Visibility.Visible; 
             NextVisibility = Visibility.Visible;
 
-            CancelContent = LocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
-            NextContent = LocalizationHelper.GetLocalizedStringResource("wizard_next_button");
+            CancelContent = WaveLocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
+            NextContent = WaveLocalizationHelper.GetLocalizedStringResource("wizard_next_button");
 
             PreviousIsEnabled = false;
             NextIsEnabled = false;
@@ -466,7 +467,7 @@ namespace Torritix
                 WLogger.AMLogInfo("Admin password is required for Pre-boot enrollment.");
                 this.SubTitleTxt.Visibility = Visibility.Hidden;
                 this.SubTitleImg.Visibility = Visibility.Hidden;
-                this.SysPassword.ToolTip = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_enter_admin_password");
+                this.SysPassword.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_enter_admin_password");
 
                 this.BIOSPasswordTxt.Visibility = Visibility.Visible;
             }
@@ -475,7 +476,7 @@ namespace Torritix
                 WLogger.AMLogInfo("Admin password is NOT required for Pre-boot enrollment.");
                 this.SubTitleTxt.Visibility = Visibility.Visible;
                 this.SubTitleImg.Visibility = Visibility.Visible;
-                this.SysPassword.ToolTip = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_sys_password_enter");
+                this.SysPassword.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_sys_password_enter");
 
                 this.BIOSPasswordTxt.Visibility = Visibility.Hidden;
             }
@@ -550,8 +551,8 @@ namespace Torritix
             CFramework.Instance.bCompletePBAEnrollment = true;          
             WLogger.AMLogExit("OnNextButtonClick()");
 
-            // Verification runs asynchronously, so on the first click bVerified is normally still
-            // false and the step stays; HandleVerifyResult sets it later from the popup result.
+            // StartPreWinVerifyTask returns only after the wait popup has handed the result to
+            // HandleVerifyResult, so bVerified holds the outcome of this click's verification.
             if (bVerified)
             {
                 return true;

@@ -7,6 +7,7 @@ using Torritix.Library;
 using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Windows.Resources;
+using Wave.UI;
 
 namespace Torritix
 {
@@ -184,7 +185,7 @@ namespace Torritix
 			{
 				ThrowError(this, new ErrorEventArgs
 				{
-					Message = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout"),
+					Message = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout"),
 					NextOperation = ErrorEventArgs.OPERATION.FINISH
 				});
 			}
@@ -410,8 +411,8 @@ namespace Torritix
 			this.PreviousVisibility = bIsPreviousButtonVisible ? Visibility.Visible : Visibility.Collapsed;
 			this.NextVisibility = Visibility.Visible;
 
-			this.CancelContent = LocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
-			this.NextContent = LocalizationHelper.GetLocalizedStringResource("wizard_next_button");
+			this.CancelContent = WaveLocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
+			this.NextContent = WaveLocalizationHelper.GetLocalizedStringResource("wizard_next_button");
 
 			// All buttons start disabled. The Loaded handler, raised at the end of Load,
 			// re-enables Previous and Cancel. Next stays disabled.

@@ -5,6 +5,7 @@ using System.Windows;
 using System.ComponentModel;
 using Torritix.Library;
 using Wave.Library;
+using Wave.UI;
 
 namespace Torritix
 {
@@ -106,7 +107,7 @@ namespace Torritix
         private void DisplayVerifyMsg(object sender, EventArgs e)
         {
             VerifyWaitMsg.Visibility = Visibility.Visible;
-            VerifyWaitMsg.Text = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_identity_wait");
+            VerifyWaitMsg.Text = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_identity_wait");
 
             VerifyWaitMsg.BeginAnimation(UserControl.OpacityProperty, fadeIn);
         }
@@ -137,7 +138,7 @@ namespace Torritix
             if (ThrowError != null)
             {
                 ErrorEventArgs args = new ErrorEventArgs();
-                args.Message = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout");
+                args.Message = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_data_input_timeout");
                 args.NextOperation = ErrorEventArgs.OPERATION.CLOSE;
                 ThrowError(this, args);
             }
@@ -349,8 +350,8 @@ namespace Torritix
             PreviousVisibility = Visibility.Visible;
             NextVisibility = Visibility.Visible;
 
-            CancelContent = LocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
-            NextContent = LocalizationHelper.GetLocalizedStringResource("wizard_next_button");
+            CancelContent = WaveLocalizationHelper.GetLocalizedStringResource("wizard_cancel_button");
+            NextContent = WaveLocalizationHelper.GetLocalizedStringResource("wizard_next_button");
 
             PreviousIsEnabled = false;
             NextIsEnabled = false;
@@ -376,7 +377,7 @@ namespace Torritix
             CFramework.Instance.bDetachClientOnPrev = false;
 
             this.WinPassword.Clear();
-            this.WinPassword.ToolTip = LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_password_enter");
+            this.WinPassword.ToolTip = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_password_enter");
 
             this.VerifyWaitMsg.Visibility = Visibility.Hidden;
             WLogger.AMLogExit("Unload()");

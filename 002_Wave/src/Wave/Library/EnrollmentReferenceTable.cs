@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Torritix;
 using Torritix.Library;
+using Wave.UI;
 namespace Wave.Library
 {
 
@@ -99,7 +100,7 @@ namespace Wave.Library
 			// The localized text is always returned. The reference number is added only when the
 			// key is in the table; for example, "smartcard_enroller_cannot_detect_reader" becomes
 			// its text joined with "(RN: 02000081)".
-			string defaultString = LocalizationHelper.GetLocalizedStringResource( resourceKey );
+			string defaultString = WaveLocalizationHelper.GetLocalizedStringResource( resourceKey );
 
 			if ( referenceTable.ContainsKey( resourceKey ) )
 			{

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Torritix;
 using Torritix.Library;
+using Wave.UI;
 
 namespace Wave.Library
 {
@@ -18,7 +19,7 @@ namespace Wave.Library
         {
             InitializeComponent();
 
-            var popup = new PopupFrame { Title = LocalizationHelper.GetLocalizedStringResource("fde_encryption_adduser_remove") };
+            var popup = new PopupFrame { Title = WaveLocalizationHelper.GetLocalizedStringResource("fde_encryption_adduser_remove") };
             popup.LayoutGrid.Height = 280;
             popup.LayoutGrid.Margin = new Thickness(0, 35, 0, 0);
 
@@ -51,7 +52,7 @@ namespace Wave.Library
             bool bSelectYESReturn = false;
             bool bNormalExit      = true;
 
-            var popup = new PopupFrame { Title = LocalizationHelper.GetLocalizedStringResource("fde_encryption_adduser_remove") };
+            var popup = new PopupFrame { Title = WaveLocalizationHelper.GetLocalizedStringResource("fde_encryption_adduser_remove") };
             popup.LayoutGrid.Height = 280;
             popup.LayoutGrid.Margin = new Thickness(0, 35, 0, 0);
 
@@ -63,7 +64,7 @@ namespace Wave.Library
             bool IsFinishEnabled = iDlg.FinishIsEnabled;
             string CancelButtonContent = iDlg.CancelContent;
             iDlg.CancelIsEnabled = iDlg.FinishIsEnabled = iDlg.PreviousIsEnabled = iDlg.NextIsEnabled = false;
-            iDlg.CancelContent = LocalizationHelper.GetLocalizedStringResource("global_button_yes");
+            iDlg.CancelContent = WaveLocalizationHelper.GetLocalizedStringResource("global_button_yes");
 
             var StopQuestionDialogEvent = new AutoResetEvent(false);
             Action closePopup = () =>

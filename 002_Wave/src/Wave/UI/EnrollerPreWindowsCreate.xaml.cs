@@ -438,7 +438,7 @@ namespace Wave.UI
             {
                 WLogger.AMLogInfo(@"Preboot is enabled and system password is not set");
 
-                if (CFramework.Instance.eEnrollmentMode == ENROLLMENT_MODE.OSMODE)
+                if (CFramework.Instance.eEnrollmentMode == EEnrollmentMode.E_OS_MODE)
                 {
                     WLogger.AMLogInfo(@"In OS MODE, so won't show creating sys pwd page");
                     // Clearing the flag here also cancels PBA completion for the following steps,

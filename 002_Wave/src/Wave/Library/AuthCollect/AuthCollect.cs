@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using Torritix;
+using Wave.UI;
 
 namespace Wave.Library.AuthCollect
 {
@@ -26,7 +27,7 @@ namespace Wave.Library.AuthCollect
         private IAuthCollectUIElement iacUIElement1 = null;
         private IAuthCollectUIElement iacUIElement2 = null;
         private EnrollerWindowsVerify verifydlg = null;
-		private WaitModalPopupManager WinVerifyWaitPopupManager = new WaitModalPopupManager(Torritix.Library.LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_identity_wait"));
+		private WaitModalPopupManager WinVerifyWaitPopupManager = new WaitModalPopupManager(WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_identity_wait"));
 
         //credential value and type
         private EHandlerType credentialType1 = EHandlerType.ET_Invalid;
@@ -97,13 +98,13 @@ namespace Wave.Library.AuthCollect
                     bPassOrFingprintORSmartcard = true;
                     Column = 0;
                     Row = 1;
-                    verifydlg.SetSubtitle(Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_only"));
+                    verifydlg.SetSubtitle(WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_only"));
                 }
                 else
                 {
                     //"Credential Subtitle2" and "or" word
-                    verifydlg.SetSubtitle(Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_or"));
-                    verifydlg.AddToColumn(new And_Or(Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_or")), 1, 0, 0);
+                    verifydlg.SetSubtitle(WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_or"));
+                    verifydlg.AddToColumn(new And_Or(WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_or")), 1, 0, 0);
                 }
             }
             else if (0 == (ePolicyUsage & EUsage.EU_AND))
@@ -111,7 +112,7 @@ namespace Wave.Library.AuthCollect
                 //"Credential Subtitle1"
                 Column = 0;
                 Row = 1;
-                verifydlg.SetSubtitle(Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_only"));
+                verifydlg.SetSubtitle(WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_only"));
             }
             //column index 0
             if (0 != (ePolicyUsage & EUsage.EU_Password))
@@ -157,8 +158,8 @@ namespace Wave.Library.AuthCollect
                 bIsANDPolicy = true;
                 IsBioCredentialSufficientToAuthenticate = false;
                 IsContactlessCardCredentialSufficientToAuthenticate = false;
-                verifydlg.SetSubtitle(Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_and"));
-                verifydlg.AddToColumn(new And_Or(Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_and")), 1, 0, 0);
+                verifydlg.SetSubtitle(WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_verify_subtitle_and"));
+                verifydlg.AddToColumn(new And_Or(WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_and")), 1, 0, 0);
             }
 
             // Both flags are reset because the singleton is reused each time the page is shown.

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Wave.UI;
 
 namespace Wave.Library.AuthCollect
 {
@@ -68,24 +69,24 @@ namespace Wave.Library.AuthCollect
         private string ConvertEStateToMessageForBIO(EState eStateCode)
         {
             WLogger.AMLogInfo("EState is {0}", eStateCode.ToString());
-            string msg = Torritix.Library.LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_sensor_not_connected");
+            string msg = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_sensor_not_connected");
             switch (eStateCode)
             {
                 case EState.ES_DeviceDetected:
                 case EState.ES_InitForVerification:
-                    msg = Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_fingerprint_sensor_init");
+                    msg = WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_fingerprint_sensor_init");
                     break;
                 case EState.ES_CaptureForVerification:
-                    msg = (bIsSwipeSensor) ? Torritix.Library.LocalizationHelper.GetLocalizedStringResource("finger_print_enroller_start_step3_swipe") : Torritix.Library.LocalizationHelper.GetLocalizedStringResource("finger_print_enroller_start_step3_scan");
+                    msg = (bIsSwipeSensor) ? WaveLocalizationHelper.GetLocalizedStringResource("finger_print_enroller_start_step3_swipe") : WaveLocalizationHelper.GetLocalizedStringResource("finger_print_enroller_start_step3_scan");
                     break;
                 case EState.ES_Suspend:
-                    msg = Torritix.Library.LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_fingerprint_suspend");
+                    msg = WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_fingerprint_suspend");
                     break;
                 case EState.ES_Failure:
-                    msg = Torritix.Library.LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_sensor_failure");
+                    msg = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_verify_sensor_failure");
                     break;
                 case EState.ES_Down:
-                    msg = Torritix.Library.LocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_sensor_not_connected");
+                    msg = WaveLocalizationHelper.GetLocalizedStringResource("fingerprint_enroller_sensor_not_connected");
                     break;
                 case EState.ES_VerificationScan:
                     break;

@@ -5,6 +5,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Torritix;
 using Torritix.Library;
+using Wave.UI;
 
 namespace Wave.Library.AuthCollect
 {
@@ -99,7 +100,7 @@ namespace Wave.Library.AuthCollect
 		/// </summary>
 		private string ConvertEStateToMessageForSC( EState eStateCode )
 		{
-			string message = LocalizationHelper.GetLocalizedStringResource( "fingerprint_enroller_verify_sensor_failure" );
+			string message = WaveLocalizationHelper.GetLocalizedStringResource( "fingerprint_enroller_verify_sensor_failure" );
 			switch ( eStateCode )
 			{
 				case EState.ES_SCardServiceNotRunning:
@@ -119,7 +120,7 @@ namespace Wave.Library.AuthCollect
 				case EState.ES_SCardInserted:
 					// This is the only smartcard message looked up directly, so it is shown
 					// without a reference number.
-					message = LocalizationHelper.GetLocalizedStringResource("smartcard_enroller_card_inserted");
+					message = WaveLocalizationHelper.GetLocalizedStringResource("smartcard_enroller_card_inserted");
 					break;
 				case EState.ES_SCardNoValidCertificatesFound:
 					message = EnrollmentReferenceTable.Instance.GetCombString( "smartcard_enroller_no_valid_certificates_found" );
@@ -205,7 +206,7 @@ namespace Wave.Library.AuthCollect
 						ErrorMsg.AlertLevel = AlertLevel.Success;
 						// The title and alert level change here but Visibility does not, so the
 						// success text shows only if the alert is already visible.
-						ErrorMsg.Title = LocalizationHelper.GetLocalizedStringResource( "smartcard_enroller_scan_complete" );
+						ErrorMsg.Title = WaveLocalizationHelper.GetLocalizedStringResource( "smartcard_enroller_scan_complete" );
 
 						// we are done here, either exit the wizard or go to the next network Auth
 						if ( EnableNextButton != null )
