@@ -56,6 +56,7 @@ public class TdmServiceLibTests
         service.RaiseRecordAdded("record");
 
         Assert.Equal("record", received);
+        Assert.Equal(1, service.RecordSinkCount);
         Assert.Equal(0, service.DriveSinkCount);
     }
 
