@@ -256,8 +256,8 @@ namespace Wave.UI
                         try
                         {
                             resourceAssembly = Assembly.LoadFrom(exePath + "//zh-CH//" + ResourceDLL);
-                            resourceStream = resourceAssembly.GetManifestResourceStream(ResourceNameSpace + "zh - CH.xaml");
-                            commonStream = resourceAssembly.GetManifestResourceStream(ResourceCommonNameSpace + "zh - CH.xaml");
+                            resourceStream = resourceAssembly.GetManifestResourceStream(ResourceNameSpace + "zh-CH.xaml");
+                            commonStream = resourceAssembly.GetManifestResourceStream(ResourceCommonNameSpace + "zh-CH.xaml");
                         }
                         catch (Exception e)
                         {

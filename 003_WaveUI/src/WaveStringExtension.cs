@@ -50,7 +50,7 @@ namespace Wave.UI
                 ResourceDictionary stringsResourceDirectory = new ResourceDictionary();
 
                 //load values from assembly stream  
-                Assembly assembly = Assembly.Load(ResourceDLL);
+                Assembly assembly = Assembly.Load(Path.GetFileNameWithoutExtension(ResourceDLL));
                 Stream resourceStream = assembly.GetManifestResourceStream(ResourceName);
                 stringsResourceDirectory = XamlReader.Load(resourceStream) as ResourceDictionary;
 
