@@ -195,8 +195,10 @@ namespace Torritix
             uint nRet = 1;
 
             // The confirmation box is used here. Next is only enabled when it equals the first
-            // box, so either value would do.
-            if (Preboot.Instance.CreateSystemPassword(this.EnterSysPassword2.Password.ToString()))
+            // box, so either value would do. When an admin password is set, the one typed in its
+            // box must verify first.
+            if ((!Preboot.Instance.IsAdminPasswordSet() || Preboot.Instance.VerifySystemPassword(this.EnterAdminPassword.Password))
+                && Preboot.Instance.CreateSystemPassword(this.EnterSysPassword2.Password.ToString()))
             {
                 nRet = 0;
             }
@@ -509,7 +511,7 @@ namespace Torritix
         private const int WM_KEYUP = 0x0101;
 
         [DllImport("user32.dll", EntryPoint = "LoadKeyboardLayout")]
-        static extern long LoadKeyboardLayout(string pwszKLID, uint Flags);
+        static extern IntPtr LoadKeyboardLayout(string pwszKLID, uint Flags);
         [DllImport("user32.dll", EntryPoint = "GetKeyboardLayoutName")]
         static extern long GetKeyboardLayoutName(StringBuilder pwszKLID);
         [DllImport("user32.dll", EntryPoint = "GetKeyboardLayout")]
@@ -529,7 +531,7 @@ namespace Torritix
         {
             // LoadKeyboardLayout returns a nonzero HKL on success. KLF_SETFORPROCESS applies the
             // layout to the whole process, not just this window.
-            if (LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != 0)
+            if (LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != IntPtr.Zero)
             {
                 return true;
             }
@@ -543,7 +545,7 @@ namespace Torritix
         {
             // This restores the layout captured in the constructor, so focus leaving any password
             // box returns the user to that layout.
-            if(LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != 0)
+            if(LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != IntPtr.Zero)
             {
                 return true;
             }

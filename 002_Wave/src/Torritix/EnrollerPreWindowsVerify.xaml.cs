@@ -50,7 +50,7 @@ namespace Torritix
 
         // Define DLLImport for KeyboardLayout
         [DllImport("user32.dll")]
-        static extern long LoadKeyboardLayout(string pwszKLID, 
+        static extern IntPtr LoadKeyboardLayout(string pwszKLID, 
             uint Flags);
         const uint KLF_ACTIVATE       = 0x00000001;
         const uint KLF_REPLACELANG    = 0x00000010;
@@ -579,7 +579,7 @@ namespace Torritix
         {
             // The flags activate the layout, replace the current one for its language and apply it
             // to the whole process. A nonzero handle counts as success.
-            if (LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != 0)
+            if (LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != IntPtr.Zero)
             {
                 return true;
             }
@@ -590,7 +590,7 @@ namespace Torritix
         {
             // Restores the layout captured in the constructor. If the user changed layouts while
             // this step was open, that change is not what gets restored.
-            if (LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != 0)
+            if (LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS) != IntPtr.Zero)
             {
                 return true;
             }

@@ -30,7 +30,7 @@ namespace Wave.UI
 
         #region imports
         [DllImport(@"user32.dll")]
-        static extern long LoadKeyboardLayout(string pwszKLID,uint Flags);
+        static extern IntPtr LoadKeyboardLayout(string pwszKLID,uint Flags);
 
         [DllImport(@"user32.dll")]
         static extern long GetKeyboardLayoutName(StringBuilder pwszKLID);
@@ -518,7 +518,9 @@ namespace Wave.UI
             // The return code is 0 on success and 1 on any failure.
             uint dReturnCode = 1;
 
-            if (Preboot.Instance.CreateSystemPassword(EnterSysPassword2.Password.ToString()))
+            // When an admin password is set, the one typed in its box must verify first.
+            if ((!Preboot.Instance.IsAdminPasswordSet() || Preboot.Instance.VerifySystemPassword(EnterAdminPassword.Password))
+                && Preboot.Instance.CreateSystemPassword(EnterSysPassword2.Password.ToString()))
                 dReturnCode = 0;
 
             WLogger.AMLogExit(@"CreateSysPassword()");
@@ -601,7 +603,7 @@ namespace Wave.UI
             // These flags activate the layout, replace the current one for that language, and
             // apply it to the whole process rather than one thread. A zero result means the load
             // failed.
-            loadKeyboardLayoutResult = LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
+            loadKeyboardLayoutResult = (long)LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
             if (loadKeyboardLayoutResult == 0)
                 return false;
             else
@@ -611,7 +613,7 @@ namespace Wave.UI
         public bool LoadPreviousLayout()
         {
             long loadKeyboardLayoutResult = new long();
-            loadKeyboardLayoutResult = LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
+            loadKeyboardLayoutResult = (long)LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
             if (loadKeyboardLayoutResult == 0)
                 return false;
             else

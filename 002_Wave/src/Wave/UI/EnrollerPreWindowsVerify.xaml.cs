@@ -451,7 +451,7 @@ namespace Wave.UI
 
         #region ByPassing Korean Input
         [System.Runtime.InteropServices.DllImport("user32.dll")]
-        extern static long LoadKeyboardLayout(string pwszKLID, uint Flags);
+        extern static IntPtr LoadKeyboardLayout(string pwszKLID, uint Flags);
 
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         static extern long GetKeyboardLayoutName(System.Text.StringBuilder pwszKLID);
@@ -486,7 +486,7 @@ namespace Wave.UI
         public bool LoadEnglishLayout()
         {
             // try to switch to English
-            if (LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_SETFORPROCESS | KLF_REPLACELANG) != 0)
+            if (LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_SETFORPROCESS | KLF_REPLACELANG) != IntPtr.Zero)
                 return true;
             else
                 return false;
@@ -494,7 +494,7 @@ namespace Wave.UI
         public bool LoadPreviousLayout()
         {
             // switch back to previous layout
-            if (LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_SETFORPROCESS | KLF_REPLACELANG) != 0)
+            if (LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_SETFORPROCESS | KLF_REPLACELANG) != IntPtr.Zero)
                 return true;
             else
                 return false;
@@ -523,11 +523,11 @@ namespace Wave.UI
         {
             if (msg == WM_KEYDOWN || msg == WM_KEYUP)
             {
-                int val = (int)lParam;  // keydown = 256, keyup = 257, left shift 42 & 170 , right shift 54 & 182)
+                int val = (int)(long)lParam;  // keydown = 256, keyup = 257, left shift 42 & 170 , right shift 54 & 182)
                 // Example: lParam 0x002A0001 gives scan code 0x2A = 42, left Shift.
                 int sc = val & 0x00ff0000;  //get scan code from bits 16 to 23
                 sc = sc >> 16;
-                bool ext = ((val >> 24) == 1);      // bit 24 indicates extended key
+                bool ext = (((val >> 24) & 1) == 1);      // bit 24 indicates extended key
 
                 if (!Passwords.Instance.ValidScanCode(sc, ext))
                 {

@@ -276,6 +276,7 @@ namespace Wave.UI {
                 RegistryKey key = Registry.LocalMachine;
                 key = key.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Lsa");
                 object valueObject = key.GetValue("LimitBlankPasswordUse");
+                key.Close();
                 if (valueObject != null) {
                     dLimitBlankPasswordUse = Convert.ToInt32(valueObject);
                     WLogger.AMLogInfo("dLimitBlankPasswordUse {0}", dLimitBlankPasswordUse);

@@ -307,6 +307,9 @@ namespace Wave.Library.AuthCollect
         }
         private void CollectUserInputs()
         {
+            // A slot with no input this time is sent empty, not with the previous attempt's value.
+            credentialVal1 = credentialVal2 = null;
+            credentialType1 = credentialType2 = EHandlerType.ET_Invalid;
             CollectUserInput(iacUIElement1, 1);
             CollectUserInput(iacUIElement2, 2);
         }

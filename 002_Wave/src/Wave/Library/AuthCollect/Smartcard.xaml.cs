@@ -167,8 +167,7 @@ namespace Wave.Library.AuthCollect
 			if ( EHandlerType.ET_SmartCard == eHandlerType )
 			{
 				// Only ES_SCardReady marks the contact card as detected. Any other state hides the
-				// PIN box but leaves bSCDetected as it was, so an earlier ready card still wins in
-				// CollectInput.
+				// PIN box and clears bSCDetected, so a removed card is no longer collected.
 				if ( EState.ES_SCardReady == eStateCode )
 				{
 					// need PIN, stay.
@@ -182,9 +181,12 @@ namespace Wave.Library.AuthCollect
 				}
 				else // any error, display it.
 				{
+					bSCDetected = false;
 					ErrorMsg.Title = ConvertEStateToMessageForSC( eStateCode );
 					ErrorMsg.AlertLevel = AlertLevel.Warning;
 					ErrorMsg.Visibility = Visibility.Visible;
+					// Drops a fade-out left by the contactless PIN state, so the warning is opaque.
+					ErrorMsg.BeginAnimation( OpacityProperty, null );
 					PinBox.Visibility = Visibility.Hidden;
 					PinBoxTxt.Visibility = Visibility.Hidden;
 				}
@@ -224,9 +226,8 @@ namespace Wave.Library.AuthCollect
 						bCLSCCompleted = true;
 
 						ErrorMsg.Visibility = Visibility.Hidden;
-						// The alert is hidden and its opacity is animated to 0. The warning
-						// branches set only Visibility, so an alert shown again after this may
-						// stay transparent.
+						// The alert is hidden and its opacity is animated to 0. A contact card
+						// warning shown after this drops the animation again.
 						ErrorMsg.BeginAnimation( OpacityProperty, fadeOut );
 						PinBox.Visibility = Visibility.Visible;
 						PinBox.BeginAnimation( OpacityProperty, fadeIn );
