@@ -38,7 +38,7 @@ public class WaveStringsTests
             root = Path.GetDirectoryName(root);
         }
         var lookup = new Regex(@"GetLocalizedStringResource|GetCombString|\bkey = ");
-        foreach (string file in Directory.GetFiles(Path.Combine(root, "002_Wave"), "*.*", SearchOption.AllDirectories))
+        foreach (string file in Directory.GetFiles(Path.Combine(root, "Wave"), "*.*", SearchOption.AllDirectories))
         {
             foreach (string line in File.ReadAllLines(file))
             {
