@@ -434,7 +434,7 @@ namespace Wave.UI
             string resourceFolderName = string.Empty;
 
             CultureInfo uiCulture = CultureInfo.CurrentUICulture;
-            Trace.WriteLine("Culture Name: " + uiCulture.Name.ToString());
+            Trace.WriteLine("Culture Name: " + uiCulture.Name);
 
 
             try

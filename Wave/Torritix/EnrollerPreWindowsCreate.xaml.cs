@@ -170,7 +170,7 @@ namespace Torritix
             {
                 bRet = true;
                 // The password is kept on the framework only after the preboot layer accepted it.
-                CFramework.Instance.sSystemPassword = EnterSysPassword2.Password.ToString();
+                CFramework.Instance.sSystemPassword = EnterSysPassword2.Password;
             }
             else
             {
@@ -198,7 +198,7 @@ namespace Torritix
             // box, so either value would do. When an admin password is set, the one typed in its
             // box must verify first.
             if ((!Preboot.Instance.IsAdminPasswordSet() || Preboot.Instance.VerifySystemPassword(this.EnterAdminPassword.Password))
-                && Preboot.Instance.CreateSystemPassword(this.EnterSysPassword2.Password.ToString()))
+                && Preboot.Instance.CreateSystemPassword(this.EnterSysPassword2.Password))
             {
                 nRet = 0;
             }

@@ -237,7 +237,7 @@ namespace Torritix
                 if (preboot.VerifySystemPassword(TypedSystemPassword))
                 {
                     WLogger.AMLogInfo("Successfully verify system/admin password. Set Return code to 0.");
-                    uiReturnCode = (uint)LocalizationReferenceTable.WIZARD_ERROR_CODE.SUCCESS; ;
+                    uiReturnCode = (uint)LocalizationReferenceTable.WIZARD_ERROR_CODE.SUCCESS;
                 }
             }
             catch (Exception ex)
@@ -306,7 +306,7 @@ namespace Torritix
                 SysPwdAuthRetry.Reset();
 
                 // Set typed system password to framework, will be used for enroll.
-                CFramework.Instance.sSystemPassword = SysPassword.Password.ToString();
+                CFramework.Instance.sSystemPassword = SysPassword.Password;
             }
 
             WLogger.AMLogExit("HandleVerifyResult()");
@@ -443,7 +443,7 @@ namespace Torritix
             WLogger.AMLogEnter("Load()");
 
             //setup the data display
-            CancelVisibility = Visibility.Collapsed; ;
+            CancelVisibility = Visibility.Collapsed;
             FinishVisibility = Visibility.Collapsed;
             PreviousVisibility = Visibility.Visible; 
             NextVisibility = Visibility.Visible;
@@ -637,7 +637,7 @@ namespace Torritix
                 // lParam of a key message packs the hardware scan code in bits 16-23 and the
                 // extended-key flag in bit 24. For example, lParam 0x011C0001 gives scan code 0x1C
                 // with the extended flag set.
-                int scanCode    = flagValues & (int) 0x00FF0000;
+                int scanCode    = flagValues & 0x00FF0000;
                 scanCode >>= 16;
                 bool isExtended = ((flagValues >> 24) & 1) == 1;
 

@@ -187,7 +187,7 @@ namespace Torritix
                 WinPwdAuthRetry.Reset();
 
                 // set windows password only when verification succeeds
-                CFramework.Instance.sWindowsPassword = WinPassword.Password.ToString();
+                CFramework.Instance.sWindowsPassword = WinPassword.Password;
             }
 
             WLogger.AMLogExit("VerifyIdentify()");

@@ -185,7 +185,7 @@ namespace Wave.UI
                 succeeded = true;
 
                 //We need to record the password for the next page.
-                CFramework.Instance.sSystemPassword = EnterSysPassword2.Password.ToString();
+                CFramework.Instance.sSystemPassword = EnterSysPassword2.Password;
             }
             else
             {
@@ -520,7 +520,7 @@ namespace Wave.UI
 
             // When an admin password is set, the one typed in its box must verify first.
             if ((!Preboot.Instance.IsAdminPasswordSet() || Preboot.Instance.VerifySystemPassword(EnterAdminPassword.Password))
-                && Preboot.Instance.CreateSystemPassword(EnterSysPassword2.Password.ToString()))
+                && Preboot.Instance.CreateSystemPassword(EnterSysPassword2.Password))
                 dReturnCode = 0;
 
             WLogger.AMLogExit(@"CreateSysPassword()");
@@ -599,12 +599,12 @@ namespace Wave.UI
 
         public bool LoadEnglishLayout()
         {
-            long loadKeyboardLayoutResult;
+            IntPtr loadKeyboardLayoutResult;
             // These flags activate the layout, replace the current one for that language, and
             // apply it to the whole process rather than one thread. A zero result means the load
             // failed.
-            loadKeyboardLayoutResult = (long)LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
-            if (loadKeyboardLayoutResult == 0)
+            loadKeyboardLayoutResult = LoadKeyboardLayout(LANG_EN_US, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
+            if (loadKeyboardLayoutResult == IntPtr.Zero)
                 return false;
             else
                 return true;
@@ -612,9 +612,9 @@ namespace Wave.UI
 
         public bool LoadPreviousLayout()
         {
-            long loadKeyboardLayoutResult = new long();
-            loadKeyboardLayoutResult = (long)LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
-            if (loadKeyboardLayoutResult == 0)
+            IntPtr loadKeyboardLayoutResult;
+            loadKeyboardLayoutResult = LoadKeyboardLayout(prevLayout, KLF_ACTIVATE | KLF_REPLACELANG | KLF_SETFORPROCESS);
+            if (loadKeyboardLayoutResult == IntPtr.Zero)
                 return false;
             else
                 return true;

@@ -443,7 +443,7 @@ namespace Wave.UI
                 // later enrollment steps.
                 bVerified = true;
                 SysPwdAuthRetry.Reset();
-                CFramework.Instance.sSystemPassword = SysPassword.Password.ToString();
+                CFramework.Instance.sSystemPassword = SysPassword.Password;
             }
 
             WLogger.AMLogExit("HandleVerifyResult()");

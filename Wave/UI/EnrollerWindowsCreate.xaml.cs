@@ -56,7 +56,7 @@ namespace Wave.UI {
                 // Taking the second box is equivalent to taking the first, because Next cannot be
                 // enabled unless they match. The password is stored before the policy switch so
                 // the callback below can pass it on.
-                CFramework.Instance.sWindowsPassword = this.EnterWinPassword2.Password.ToString();
+                CFramework.Instance.sWindowsPassword = this.EnterWinPassword2.Password;
                 // Login policies 0, 2 and 5 skip OnCreatePasswordDoneSuccess. Every other value
                 // calls it with the stored password.
                 switch (Policy.Instance.GetLoginPolicy()) {
@@ -83,7 +83,7 @@ namespace Wave.UI {
             // Returns 1 unless WindowsController reports success, so the only possible results are
             // 0 and 1.
             uint dRet = 1;
-            if (WindowsController.CreateWindowsPassword(this.EnterWinPassword2.Password.ToString())) {
+            if (WindowsController.CreateWindowsPassword(this.EnterWinPassword2.Password)) {
                 WLogger.AMLogInfo("Successfully create windows password");
                 dRet = 0;
             }
